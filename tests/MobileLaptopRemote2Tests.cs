@@ -83,6 +83,7 @@ namespace MobileLaptopRemote.Tests
 			using(UdpClient target = Listener(2414))
 			using(UdpClient sender = new UdpClient("127.0.0.1", 2415)) {
 				Listen(2415);
+				// Direct mode, no Bluetooth link: Pilot disabled, so the command is written to the box only
 				Assert.Equal("<ok/>", Exchange(sender, "<FrontLeft/>"));
 				WaitFor(() => Box.Contains(" ← <FrontLeft/>"));
 				ActivateMaster(2414);
