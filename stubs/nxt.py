@@ -30,8 +30,10 @@ def main():
 		while True:
 			select.select([master], [], [])
 			received += os.read(master, 1024)
-			while len(received) >= 2 and len(received) >= 2 + received[0] + 256 * received[1]:
+			while len(received) >= 2:
 				length = 2 + received[0] + 256 * received[1]
+				if len(received) < length:
+					break
 				print(decode(received[2:length]), flush=True)
 				received = received[length:]
 	except KeyboardInterrupt:
