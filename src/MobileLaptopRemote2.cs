@@ -567,7 +567,13 @@ namespace MobileLaptopRemote
 				numericUpDownBluetoothPort.Enabled = false;
 				buttonBluetooth.Text = "Disconnect";
 				serialPortNXT = new System.IO.Ports.SerialPort("COM" + numericUpDownBluetoothPort.Value);
-				serialPortNXT.Open();
+				try {
+					serialPortNXT.Open();
+				} catch(Exception ex) {
+					textBoxMessagesReceived.AppendText(ex.ToString());
+					ButtonBluetoothClick(sender, e);
+					return;
+				}
 				buttonBluetooth.Enabled = true;
 				groupBoxPilot.Enabled = true;
 			} else { // Disconnect
@@ -691,19 +697,35 @@ namespace MobileLaptopRemote
 		
 		private void UDPmessageReceived(IAsyncResult iAsyncResult)
 		{
+			UdpClient udpClient = (UdpClient)iAsyncResult.AsyncState;
             if (null == udpClientSlave) return;
             IPEndPoint remoteIP = new IPEndPoint(IPAddress.Any, (int)numericUpDownIPslave.Value);
-			Byte[] receivedBytes = udpClientSlave.EndReceive(iAsyncResult, ref remoteIP);
+			Byte[] receivedBytes;
+			try {
+				receivedBytes = udpClient.EndReceive(iAsyncResult, ref remoteIP);
+			} catch(ObjectDisposedException) { // Closed
+				return;
+			} catch(SocketException) { // e.g. an earlier <ok/> was refused: listen on
+				ReceiveUDPmessage(udpClient);
+				return;
+			}
 			String message = Encoding.UTF8.GetString(receivedBytes);
 			receivedBytes = Encoding.UTF8.GetBytes("<ok/>");
 			try {
-				udpClientSlave.Send(receivedBytes, receivedBytes.Length, remoteIP);
+				udpClient.Send(receivedBytes, receivedBytes.Length, remoteIP);
 			} catch(Exception ex) {
-				textBoxMessagesReceived.AppendText(ex.ToString());
+				this.Invoke(new Action<String>(textBoxMessagesReceived.AppendText), ex.ToString());
 			}
 			this.Invoke(new ReceivedUDPmessageDelegate(ReceivedUDPmessage), message, remoteIP.Address.ToString());
-			if (null != udpClientSlave)
-				udpClientSlave.BeginReceive(new AsyncCallback(UDPmessageReceived), null);
+			ReceiveUDPmessage(udpClient);
+		}
+		
+		private void ReceiveUDPmessage(UdpClient udpClient)
+		{
+			try {
+				if (null != udpClientSlave)
+					udpClient.BeginReceive(new AsyncCallback(UDPmessageReceived), udpClient);
+			} catch(ObjectDisposedException) {} // Closed meanwhile
 		}
 		
 		private delegate void ReceivedUDPmessageDelegate(String message, String ip);
@@ -730,8 +752,14 @@ namespace MobileLaptopRemote
 				buttonIPslave.Text = "Close";
 				groupBoxIPtransport.Enabled = false;
 				IPEndPoint localIP = new IPEndPoint(IPAddress.Any, (int)numericUpDownIPslave.Value);
-				udpClientSlave = new UdpClient(localIP);
-				udpClientSlave.BeginReceive(new AsyncCallback(UDPmessageReceived), null);
+				try {
+					udpClientSlave = new UdpClient(localIP);
+				} catch(Exception ex) {
+					textBoxMessagesReceived.AppendText(ex.ToString());
+					ButtonIPslaveClick(sender, e);
+					return;
+				}
+				udpClientSlave.BeginReceive(new AsyncCallback(UDPmessageReceived), udpClientSlave);
 			} else { // Disconnect
                 if (null != udpClientSlave)
                 {
@@ -751,7 +779,13 @@ namespace MobileLaptopRemote
 				textBoxIP.Enabled = false;
 				buttonIPmaster.Text = "Close";
 				groupBoxIPtransport.Enabled = false;
-				udpClientMaster = new UdpClient(textBoxIP.Text, (int)numericUpDownIPMaster.Value);
+				try {
+					udpClientMaster = new UdpClient(textBoxIP.Text, (int)numericUpDownIPMaster.Value);
+				} catch(Exception ex) {
+					textBoxMessagesReceived.AppendText(ex.ToString());
+					ButtonIPmasterClick(sender, e);
+					return;
+				}
 				groupBoxPilot.Enabled = true;
 			} else { // Disconnect
 				groupBoxPilot.Enabled = false;

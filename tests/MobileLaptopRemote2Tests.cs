@@ -32,6 +32,10 @@ namespace MobileLaptopRemote.Tests
 		public void RelayedDriveSendsEachButtonOverUdp()
 		{
 			using(UdpClient target = Listener(2412)) {
+				Find<RadioButton>("radioButtonModeRelayed").Checked = true;
+				Find<TextBox>("textBoxIP").Text = "0.0.0.0"; // no address to send to
+				Find<Button>("buttonIPmaster").PerformClick();
+				Assert.Contains("ArgumentException", Box);
 				Assert.False(Find<GroupBox>("groupBoxPilot").Enabled);
 				ActivateMaster(2412);
 				Assert.True(Find<GroupBox>("groupBoxPilot").Enabled);
@@ -49,6 +53,10 @@ namespace MobileLaptopRemote.Tests
 		public void DirectDriveWritesOneNxtMessagePerButton()
 		{
 			using(Nxt nxt = new Nxt()) {
+				Find<NumericUpDown>("numericUpDownBluetoothPort").Value = ComPort + 1; // no such port
+				Find<Button>("buttonBluetooth").PerformClick();
+				Assert.Contains("IOException", Box);
+				Assert.False(Find<GroupBox>("groupBoxPilot").Enabled);
 				ConnectBluetooth();
 				Assert.True(Find<GroupBox>("groupBoxPilot").Enabled);
 				foreach(string button in new string[] { "buttonFrontLeft", "buttonFront", "buttonFrontRight", "buttonBackLeft", "buttonBack", "buttonBackRight", "buttonStop" })
@@ -68,6 +76,12 @@ namespace MobileLaptopRemote.Tests
 			using(Nxt nxt = new Nxt())
 			using(UdpClient sender = new UdpClient("127.0.0.1", 2413)) {
 				ConnectBluetooth();
+				using(Socket other = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
+					other.ExclusiveAddressUse = true;
+					other.Bind(new IPEndPoint(IPAddress.Any, 2413));
+					Listen(2413); // the port is taken
+				}
+				Assert.Contains("SocketException", Box);
 				Listen(2413);
 				foreach(string message in new string[] { "<Jump/>", "<Back/>" }) {
 					Assert.Equal("<ok/>", Exchange(sender, message));
